@@ -51,12 +51,15 @@ namespace Plugin.App.Tests
         [Fact]
         public void ChequeFooter_HoldsEveryDejavooCardPayment()
         {
+            _order.Payments = _order.Payments.Append(Foreign("Amex", "{\"Id\":7}")).Append(Foreign("Amex", "paid")).ToArray();
+
             var result = _host.ChequeTaskProcessors.Single().BeforeDoCheckAction(_chequeTask, null, null);
 
             var footer = result.AfterCheque.Single().Markup.ToString();
             Assert.Contains("VISA ****101 $40.00", footer);
             Assert.Contains("Auth code: A101 Ref: 101", footer);
             Assert.Contains("VISA ****102 $25.50", footer);
+            Assert.Equal(2, footer.Split("Auth code").Length - 1);
         }
 
         [Fact]
@@ -78,7 +81,9 @@ namespace Plugin.App.Tests
         public void BanquetCheck_CountsOnlyTipsMatchedToItsCardPayments()
         {
             _order.IsBanquetOrder = true;
-            _order.Donations = new[] { Payment("Tips", "101", 6m), Payment("Tips", "999", 4m) };
+            _order.Donations = new[] { Foreign("Tips", "cash"), Payment("Tips", "101", 6m), Payment("Tips", "999", 4m) };
+            _order.Payments = _order.Payments.Append(Foreign("Amex", "paid")).ToArray();
+            _chequeTask.CardPayments.Add(new ChequePaymentItem { Name = "Amex", Sum = 3m });
 
             var copy = Cheque(new CashRegisterChequeExtensions()).Single();
             Assert.Contains(Pair("Tips", "$6.00"), copy);
@@ -113,7 +118,7 @@ namespace Plugin.App.Tests
         public void SingleDejavooPayment_NoSlipsUntilEachCopyIsAskedFor()
         {
             var payment = _order.Payments[0];
-            _order.Payments = new[] { payment, new PaymentItem { Type = new PaymentType { Id = Guid.NewGuid() } } };
+            _order.Payments = new[] { payment, new PaymentItem { Type = new PaymentType { Id = Guid.NewGuid() } }, Foreign("Amex", "{\"Id\":7}") };
 
             _plugin.PrintService.TryPrintPaymentReceipt(_order, payment, PayData("101", 40m));
             Assert.Empty(Printed());
@@ -172,6 +177,16 @@ namespace Plugin.App.Tests
             Sum = amount,
             Type = new PaymentType { Name = type },
             AdditionalData = new PaymentAdditionalData { CustomData = JsonConvert.SerializeObject(PayData(referenceId, amount)) }
+        };
+
+        /// <summary>
+        /// Платёж другой интеграции со своим CustomData.
+        /// </summary>
+        private static PaymentItem Foreign(string type, string customData) => new PaymentItem
+        {
+            Sum = 3m,
+            Type = new PaymentType { Id = Guid.NewGuid(), Name = type },
+            AdditionalData = new PaymentAdditionalData { CustomData = customData }
         };
     }
 }

@@ -41,7 +41,7 @@ namespace Plugin.App.Services
             var order = _operationService.TryGetOrderById(orderId);
 
             return order?.Payments.Select(payment => payment.GetAdditionalData<DejavooPayData>())
-                       .Where(payData => payData != null)
+                       .Where(payData => payData?.ReferenceId != null)
                    ?? Enumerable.Empty<DejavooPayData>();
         }
     }

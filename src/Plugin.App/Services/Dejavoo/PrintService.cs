@@ -262,8 +262,8 @@ namespace Plugin.App.Services.Dejavoo
 
                         //Поиск первого доната с тем же ReferenceId, что и у платежа.
                         var donation = order.Donations.FirstOrDefault(x =>
-                            x.GetAdditionalData<DejavooPayData>().ReferenceId ==
-                            payment.GetAdditionalData<DejavooPayData>().ReferenceId);
+                            x.GetAdditionalData<DejavooPayData>()?.ReferenceId is string referenceId &&
+                            referenceId == payment.GetAdditionalData<DejavooPayData>()?.ReferenceId);
 
                         if (donation == null)
                         {
