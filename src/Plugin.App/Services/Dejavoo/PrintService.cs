@@ -56,21 +56,21 @@ namespace Plugin.App.Services.Dejavoo
         {
             try
             {
-                var paymentsCounByFooter = _footerStorageService.CountPayments(order.Id);
+                var paymentsCountByFooter = _footerStorageService.CountPayments(order.Id);
                 
-                if (paymentsCounByFooter == 1)
+                if (paymentsCountByFooter == 1)
                 {
                     order = _operationService.TryGetOrderById(order.Id);
                     var payments = order?.Payments.Count(item => item.Type.Id.Equals(payment.Type.Id)) ?? 0;
-                    if (payments != 0) paymentsCounByFooter = payments;
+                    if (payments != 0) paymentsCountByFooter = payments;
                 }
 
-                if (paymentsCounByFooter == 0)
+                if (paymentsCountByFooter == 0)
                 {
                     return;
                 }
 
-                if (paymentsCounByFooter == 1)
+                if (paymentsCountByFooter == 1)
                 {
                     return; //Ждём платежа.
                 }
